@@ -1,0 +1,131 @@
+using RenroLor.Models;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+namespace RenroLor.ViewModels
+{
+    /// <summary>
+    /// Edits a ForgeConfig through metadata. CommitChanges writes the edited values back into the
+    /// same config instance it was given.
+    /// </summary>
+    public class VelroraConfigViewModel : ViewModelBase
+    {
+        ObservableCollection<VelroraConfigCategoryViewModel> categories;
+
+        public ObservableCollection<VelroraConfigCategoryViewModel> Categories 
+        {
+            get { return categories; }
+            set 
+            {
+                if (categories != value)
+                {
+                    categories = value;
+                    OnPropertyChanged();
+                }
+            }
+        }
+
+        ForgeConfig config;
+
+        public VelroraConfigViewModel(ForgeConfig config, VelroraConfigMeta meta)
+        {
+            this.config = config;
+            // Items are grouped by metadata category, in metadata order. A group with no
+            // same-named category in the config is dropped.
+            var metaCategories = meta.Configs.GroupBy(o => o.Category);
+            Categories = new ObservableCollection<VelroraConfigCategoryViewModel>();
+            foreach (var group in metaCategories)
+            {
+                var finalizedCategory = config.Categories.FirstOrDefault(c => c.Name == group.Key);
+                if (finalizedCategory != null)
+                {
+                    Categories.Add(new VelroraConfigCategoryViewModel(finalizedCategory, group));
+                }
+            }
+        }
+
+        public List<string> Validate()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Single throws if a category or item is missing or repeated in config, so config must
+        /// match the metadata it was built from. A range failure throws partway through, and items
+        /// already handled keep their new values.
+        /// </summary>
+        public ForgeConfig CommitChanges()
+        {
+            foreach (var category in Categories)
+            {
+                var finalizedCategory = config.Categories.Single(o => o.Name == category.Id);
+                foreach (var item in category.Items)
+                {
+                    var finalizedItem = finalizedCategory.Items.Single(o => o.Name == item.ForgeName);
+                    // List items take the edited list whatever their Type is.
+                    if (finalizedItem.IsList)
+                    {
+                        finalizedItem.ValueStrings = item.ValueListString.Select(i => i.Value).ToList();
+                        continue;
+                    }
+                    // Types not listed below leave the stored value unchanged.
+                    switch(item.Type)
+                    {
+                        case ForgeConfigItemType.String:
+                            finalizedItem.ValueStrings = new List<string>() { item.ValueString };
+                            break;
+                        case ForgeConfigItemType.Boolean:
+                            // Written as lowercase literals, because bool.ToString() would give
+                            // "True" or "False".
+                            finalizedItem.ValueStrings = new List<string>() { item.ValueBoolean ? "true" : "false" };
+                            break;
+                        case ForgeConfigItemType.Double:
+                            ValidateNumber(item);
+                            finalizedItem.ValueStrings = new List<string>() { item.ValueNumber.ToString() };
+                            break;
+                        case ForgeConfigItemType.Integer:
+                            if (item.AllowedValues != null)
+                            {
+                                // With allowed values, the selected entry's Value is written and
+                                // no range check runs.
+                                finalizedItem.ValueStrings = new List<string>() { item.SelectedValue.Value.ToString() };
+                            }
+                            else
+                            {
+                                ValidateNumber(item);
+                                // The cast truncates toward zero, so 3.9 becomes "3" and -3.9
+                                // becomes "-3". The range check runs on the value before the cast.
+                                finalizedItem.ValueStrings = new List<string>() { ((int)item.ValueNumber).ToString() };
+                            }
+                            break;
+                    }
+                }
+            }
+
+            return config;
+        }
+
+        /// <summary>
+        /// Both bounds are inclusive, and an unset bound is not checked. It throws without a
+        /// message or parameter name.
+        /// </summary>
+        void ValidateNumber(VelroraConfigItemViewModel item)
+        {
+            if (item.MinValue.HasValue) 
+            {
+                if (item.ValueNumber < item.MinValue.Value)
+                {
+                    throw new ArgumentOutOfRangeException();
+                }
+            }
+            if (item.MaxValue.HasValue)
+            {
+                if (item.ValueNumber > item.MaxValue.Value)
+                {
+                    throw new ArgumentOutOfRangeException();
+                }
+            }
+        }
+    }
+}
