@@ -46,4 +46,14 @@ namespace RenroLor.Legacy {
 			this.AccessToken = newToken;
 		}
 	}
+
+	/// <summary>
+	/// The game profile saved with a user in the old binary file.
+	/// </summary>
+	[Serializable]
+	public class UserProfile {
+		public string Id { get; set; }
+
+		public string Name { get; set; }
+	}
 }

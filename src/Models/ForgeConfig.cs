@@ -24,4 +24,24 @@ namespace RenroLor.Models {
 
 		public bool IsList { get; set; }
 	}
+
+	public class ForgeConfigCategory {
+		public ForgeConfigCategory() {
+			Items = new List<ForgeConfigItem>();
+		}
+
+		public string Name { get; set; }
+
+		public List<ForgeConfigItem> Items { get; set; }
+	}
+
+	/// <summary>
+	/// Forge's item types, written S, B, D and I before the item's name.
+	/// </summary>
+	public enum ForgeConfigItemType {
+		String,
+		Boolean,
+		Double,
+		Integer
+	}
 }

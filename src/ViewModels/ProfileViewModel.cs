@@ -921,7 +921,7 @@ namespace RenroLor.ViewModels
         /// </summary>
         public void OpenFolder()
         {
-            FileChecker.CreateDirectories(data.Location);
+            FileChecker.CreateDirectories(data.Location + "\\");
             Process.Start(data.Location);
         }
 

@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using RenroLor.minecraft.DTOs;
 using RenroLor.Models.Users;
 using System;
+using System.Configuration;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -15,7 +16,7 @@ namespace RenroLor.minecraft
     /// </summary>
     class Authentication
     {
-        private const String AUTH_SERVER = "https://authserver.mojang.com/";
+        private static readonly String AUTH_SERVER = ConfigurationManager.AppSettings["AuthServer"] ?? "https://authserver.mojang.com/";
 
         /*
          * Refreshes the user's access key

@@ -1,13 +1,15 @@
+using System.Configuration;
+
 namespace RenroLor.minecraft
 {
     class MojangConstants
     {
 
-        public static string baseURL = "https://s3.amazonaws.com/Minecraft.Download/";
-        public static string assetsIndexes = "https://s3.amazonaws.com/Minecraft.Download/indexes/";
-        public static string versions = "https://s3.amazonaws.com/Minecraft.Download/versions/";
-        public static string assets = "http://resources.download.minecraft.net/";
-        public static string versionList = "https://s3.amazonaws.com/Minecraft.Download/versions/versions.json";
+        public static string baseURL = ConfigurationManager.AppSettings["baseURL"] ?? "https://s3.amazonaws.com/Minecraft.Download/";
+        public static string assetsIndexes = ConfigurationManager.AppSettings["assetsIndexes"] ?? "https://s3.amazonaws.com/Minecraft.Download/indexes/";
+        public static string versions = ConfigurationManager.AppSettings["versions"] ?? "https://s3.amazonaws.com/Minecraft.Download/versions/";
+        public static string assets = ConfigurationManager.AppSettings["assets"] ?? "http://resources.download.minecraft.net/";
+        public static string versionList = ConfigurationManager.AppSettings["versionList"] ?? "https://s3.amazonaws.com/Minecraft.Download/versions/versions.json";
 
         /// <summary>
         /// For example, "1.7.10" gives versions + "1.7.10/1.7.10.json". The version string is used

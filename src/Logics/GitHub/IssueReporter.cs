@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -15,7 +16,7 @@ namespace RenroLor.Logics.GitHub
     {
         #region Fields
 
-        private const string ReportUrl = "http://api.launcher.example/launcher/report.php";
+        private static readonly string ReportUrl = ConfigurationManager.AppSettings["ReportUrl"] ?? "http://api.launcher.example/launcher/report.php";
 
         private const string ReportFolderName = "error-reports";
 

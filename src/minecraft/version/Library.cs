@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 
 namespace RenroLor.minecraft.version
 {
@@ -66,7 +67,7 @@ namespace RenroLor.minecraft.version
         /// </summary>
         public String GetDownloadUrl(String path, ForgeVersion version)
         {
-            String baseURL = "https://libraries.minecraft.net/";
+            String baseURL = ConfigurationManager.AppSettings["LibrariesURL"] ?? "https://libraries.minecraft.net/";
             if (version.Mirror != null && this.Url != null)
                 baseURL = version.Mirror.URL;
             return baseURL + path;
