@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using RenroLor.Logics;
+using RenroLor.Logics.Managers;
+using RenroLor.minecraft.version;
+using Xunit;
+
+namespace RenroLor.Tests
+{
+    [Collection("StandIn")]
+    public class InstallTests
+    {
+        private const string ForgeProfile = @"{
+  ""install"": { ""path"": ""net.minecraftforge:forge:1.7.10-10.13.4.1614-1.7.10"", ""version"": ""1.7.10-Forge10.13.4.1614-1.7.10"",
+               ""filePath"": ""forge-universal.jar"", ""minecraft"": ""1.7.10"" },
+  ""versionInfo"": { ""id"": ""1.7.10-Forge10.13.4.1614-1.7.10"", ""mainClass"": ""net.minecraft.launchwrapper.Launch"",
+                   ""libraries"": [ { ""name"": ""net.minecraftforge:forge:1.7.10-10.13.4.1614-1.7.10"", ""url"": ""http://forge.example/maven/"" } ] }
+}";
+
+        private readonly string location = Path.Combine(StandIn.Folder, "profile-" + Guid.NewGuid());
+
+        private static ForgeVersion Forge()
+        {
+            return JsonConvert.DeserializeObject<ForgeVersion>(ForgeProfile);
+        }
+
+        private static VersionInfo Minecraft(params Library[] libraries)
+        {
+            return new VersionInfo() { Libraries = new List<Library>(libraries) };
+        }
+
+        [Fact]
+        public void ForgeInstallerIsRegisteredWhereTheLaunchLooksForIt()
+        {
+            string installer = Path.Combine(StandIn.Folder, "forge-installer.jar");
+            File.WriteAllBytes(installer, StandIn.Zip("install_profile.json", ForgeProfile, "forge-universal.jar", "universal"));
+
+            ForgeInstallManager.Current.AddForgeInstall(installer);
+
+            var install = ForgeInstallManager.Current.Get("10.13.4.1614-1.7.10");
+            Assert.Equal("Forge 10.13.4.1614-1.7.10", install.Version);
+            Assert.Same(install, ForgeInstallManager.Current.Get("Forge 10.13.4.1614-1.7.10"));
+            var version = JsonConvert.DeserializeObject<ForgeVersion>(File.ReadAllText(install.JsonLocation));
+            Assert.Equal("1.7.10-Forge10.13.4.1614-1.7.10", version.VersionInfo.ID);
+            Assert.Equal("universal", File.ReadAllText(MCPaths.getLibraryCache() + "/" + version.VersionInfo.Libraries[0].GetArtifactPath()));
+        }
+
+        [Fact]
+        public async Task GameJarLibrariesNativesAndAssetsAreInstalled()
+        {
+            StandIn.Put("versions/1.7.10/1.7.10.jar", "game");
+            StandIn.Put("libraries/org/example/plain/1.0/plain-1.0.jar", "plain");
+            StandIn.Put("libraries/org/example/natives/1.0/natives-1.0-natives-windows.jar",
+                StandIn.Zip("lwjgl.dll", "dll", "META-INF/MANIFEST.MF", "manifest"));
+            StandIn.Put("indexes/legacy.json", "{\"objects\":{\"sounds/a.ogg\":{\"hash\":\"ab12cd\",\"size\":5}}}");
+            StandIn.Put("assets/ab/ab12cd", "sound");
+            var forge = Forge();
+            var minecraft = Minecraft(new Library() { Name = "org.example:plain:1.0" },
+                new Library() { Name = "org.example:natives:1.0", Natives = new Native() { Windows = "natives-windows" } });
+
+            await new InstallMCJar(forge, location).Run(false, null, CancellationToken.None);
+            await new InstallLibraries(forge, minecraft, location).Run(false, null, CancellationToken.None);
+            await new InstallAssets(forge, location).Run(false, null, CancellationToken.None);
+
+            Assert.Equal("game", File.ReadAllText(location + "/bin/minecraft.jar"));
+            Assert.Equal("plain", File.ReadAllText(MCPaths.getLibraryCache() + "/org/example/plain/1.0/plain-1.0.jar"));
+            Assert.Equal("dll", File.ReadAllText(location + "/bin/natives/lwjgl.dll"));
+            Assert.False(File.Exists(location + "/bin/natives/META-INF/MANIFEST.MF"));
+            Assert.True(File.Exists(location + "/assets/indexes/legacy.json"));
+            Assert.Equal("sound", File.ReadAllText(location + "/assets/objects/ab/ab12cd"));
+        }
+
+        [Fact]
+        public async Task ValidLibraryIsNotFetchedAgainButAChangedOneIs()
+        {
+            StandIn.Put("libraries/org/example/cached/1.0/cached-1.0.jar", "first");
+            var minecraft = Minecraft(new Library() { Name = "org.example:cached:1.0" });
+            string cache = MCPaths.getLibraryCache() + "/org/example/cached/1.0/cached-1.0.jar";
+            await new InstallLibraries(Forge(), minecraft, location).Run(false, null, CancellationToken.None);
+            var written = new DateTime(2000, 1, 1);
+            File.SetLastWriteTime(cache, written);
+
+            await new InstallLibraries(Forge(), minecraft, location).Run(false, null, CancellationToken.None);
+            Assert.Equal(written, File.GetLastWriteTime(cache));
+
+            StandIn.Put("libraries/org/example/cached/1.0/cached-1.0.jar", "second");
+            await new InstallLibraries(Forge(), minecraft, location).Run(false, null, CancellationToken.None);
+            Assert.Equal("second", File.ReadAllText(cache));
+        }
+
+        [Fact]
+        public async Task MissingGameJarFailsTheInstall()
+        {
+            var forge = Forge();
+            forge.VersionInfo.ID = "0.0.0";
+            await Assert.ThrowsAsync<InstallException>(() => new InstallMCJar(forge, location).Run(false, null, CancellationToken.None));
+        }
+    }
+}
