@@ -722,7 +722,7 @@ namespace RenroLor.ViewModels
             {
                 cancellationToken.ThrowIfCancellationRequested();
 
-                mod.Install(progress, Data, cancellationToken);
+                await mod.Install(progress, Data, cancellationToken);
                 // i is incremented after the division, so n mods report 0 to (n-1)/n. For example,
                 // 4 mods report 0, 25, 50 and 75. The float cast keeps 1/4 from truncating to 0.
                 reportProgress(progress, Translate.GetTranslation("install.mods"), (int) (((float) i++/Mods.Count)*100), true);

@@ -3,6 +3,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Newtonsoft.Json;
 using RenroLor.Logics;
 using RenroLor.Models.Velrora;
@@ -161,7 +162,7 @@ namespace RenroLor.Models.Profiles
             }
         }
 
-        internal async void Install(IProgress<InstallProgress> progress, ProfileData profile, CancellationToken cancellationToken)
+        internal async Task Install(IProgress<InstallProgress> progress, ProfileData profile, CancellationToken cancellationToken)
         {
             if (IsOnline)
             {
