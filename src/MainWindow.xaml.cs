@@ -32,6 +32,7 @@ namespace RenroLor
         {
             Instance = this;
             InitializeComponent();
+            LoadBanner(ImageHelper.GetBannerImage(AppDomain.CurrentDomain.BaseDirectory + "banner.png"));
             DataContext = ApplicationViewModel.Current;
 
             Top = App.Settings.WindowTop;
@@ -45,8 +46,6 @@ namespace RenroLor
             Soundhandler = new SoundHandler() { Volume = App.Settings.Volume, Muted = chkSound.IsChecked != true };
             Soundhandler.PlayOrPause();
             ShowUser();
-
-            LoadBanner(ImageHelper.GetBannerImage(AppDomain.CurrentDomain.BaseDirectory + "banner.png"));
             ShowProfile();
         }
 
@@ -108,7 +107,7 @@ namespace RenroLor
                     MessageBox.Show(this, e.Message, "Install failed", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             SetBusy(false);
-            ShowProfile();
+            ShowPlayInstall();
         }
 
         protected override void OnClosing(CancelEventArgs e)
@@ -131,13 +130,18 @@ namespace RenroLor
         }
 
         /// <summary>
-        /// Loads the selected profile's style and names what the big button does for it.
+        /// Loads the selected profile's style and banner.
         /// </summary>
         private void ShowProfile()
         {
             var profile = ApplicationViewModel.Current.SelectedProfile;
             if (profile != null)
                 profile.LoadStyle();
+            ShowPlayInstall();
+        }
+
+        private void ShowPlayInstall()
+        {
             btnPlayInstall.Content = Translate.GetTranslation(ApplicationViewModel.Current.PlayInstallText);
         }
 
@@ -185,7 +189,7 @@ namespace RenroLor
         private void btnNew_Click(object sender, RoutedEventArgs e)
         {
             new ProfileEditWindow(new ProfileViewModel()) { Owner = this }.ShowDialog();
-            ShowProfile();
+            ShowPlayInstall();
         }
 
         private void btnEdit_Click(object sender, RoutedEventArgs e)
@@ -194,7 +198,7 @@ namespace RenroLor
             if (profile == null)
                 return;
             new ProfileEditWindow(profile) { Owner = this }.ShowDialog();
-            ShowProfile();
+            ShowPlayInstall();
         }
 
         private void btnDelete_Click(object sender, RoutedEventArgs e)
@@ -206,7 +210,7 @@ namespace RenroLor
             ApplicationViewModel.Current.Profiles.Remove(profile);
             ApplicationViewModel.Current.SelectedProfile = null;
             ApplicationViewModel.Current.Save();
-            ShowProfile();
+            ShowPlayInstall();
         }
 
         private void btnConfigs_Click(object sender, RoutedEventArgs e)
@@ -226,7 +230,11 @@ namespace RenroLor
         private async void btnImportPack_Click(object sender, RoutedEventArgs e)
         {
             if (new ImportPackWindow() { Owner = this }.ShowDialog() == true)
+            {
+                // The pack's style and banner are in the profile only now.
+                ShowProfile();
                 await InstallAsync(ApplicationViewModel.Current.SelectedProfile);
+            }
         }
 
         private void btnSettings_Click(object sender, RoutedEventArgs e)
