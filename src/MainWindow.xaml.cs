@@ -118,6 +118,7 @@ namespace RenroLor
             App.Settings.WindowWidth = Width;
             App.Settings.WindowHeight = Height;
             App.Settings.Save();
+            ApplicationViewModel.Current.Save();
             base.OnClosing(e);
         }
 
@@ -154,6 +155,8 @@ namespace RenroLor
         private bool ShowLogin()
         {
             bool loggedIn = new RefreshUserWindow() { Owner = this }.ShowDialog() == true;
+            if (loggedIn)
+                ApplicationViewModel.Current.IsOffline = false;
             ShowUser();
             return loggedIn;
         }
@@ -240,6 +243,7 @@ namespace RenroLor
         private void btnSettings_Click(object sender, RoutedEventArgs e)
         {
             new SettingsWindow() { Owner = this }.ShowDialog();
+            ShowPlayInstall();
         }
 
         private void btnLogin_Click(object sender, RoutedEventArgs e)

@@ -45,9 +45,15 @@ namespace RenroLor.ViewModels
             }
         }
 
+        /// <summary>
+        /// The names of the number items that ValidateNumber would refuse in CommitChanges.
+        /// </summary>
         public List<string> Validate()
         {
-            return null;
+            return Categories.SelectMany(c => c.Items)
+                .Where(i => !i.IsList && (i.Type == ForgeConfigItemType.Double || (i.Type == ForgeConfigItemType.Integer && i.AllowedValues == null)))
+                .Where(i => i.ValueNumber < i.MinValue || i.ValueNumber > i.MaxValue)
+                .Select(i => i.Name).ToList();
         }
 
         /// <summary>

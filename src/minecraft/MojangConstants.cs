@@ -25,6 +25,6 @@ namespace RenroLor.minecraft
         /// </summary>
         public static string getResourceUrl(string hash) { return assets + hash.Substring(0, 2) + "/" + hash; }
 
-        public static string Architecture { get; set; }
+        public static string Architecture { get; set; } = System.Environment.Is64BitOperatingSystem ? "64" : "32";
     }
 }

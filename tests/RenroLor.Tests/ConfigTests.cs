@@ -83,7 +83,11 @@ spawning {
         {
             var viewModel = Open(new ConfigManager("5.0.0"));
             viewModel.Categories[0].Items[2].ValueNumber = 500;
+            Assert.Equal(new[] { "Maximum level" }, viewModel.Validate());
             Assert.Throws<ArgumentOutOfRangeException>(() => viewModel.CommitChanges());
+
+            viewModel.Categories[0].Items[2].ValueNumber = 100;
+            Assert.Empty(viewModel.Validate());
         }
 
         [Fact]

@@ -54,13 +54,13 @@ namespace RenroLor.Tests
         {
             StandIn.Put("versions/1.7.10/1.7.10.jar", "game");
             StandIn.Put("libraries/org/example/plain/1.0/plain-1.0.jar", "plain");
-            StandIn.Put("libraries/org/example/natives/1.0/natives-1.0-natives-windows.jar",
+            StandIn.Put("libraries/org/example/natives/1.0/natives-1.0-natives-windows-" + (Environment.Is64BitOperatingSystem ? "64" : "32") + ".jar",
                 StandIn.Zip("lwjgl.dll", "dll", "META-INF/MANIFEST.MF", "manifest"));
             StandIn.Put("indexes/legacy.json", "{\"objects\":{\"sounds/a.ogg\":{\"hash\":\"ab12cd\",\"size\":5}}}");
             StandIn.Put("assets/ab/ab12cd", "sound");
             var forge = Forge();
             var minecraft = Minecraft(new Library() { Name = "org.example:plain:1.0" },
-                new Library() { Name = "org.example:natives:1.0", Natives = new Native() { Windows = "natives-windows" } });
+                new Library() { Name = "org.example:natives:1.0", Natives = new Native() { Windows = "natives-windows-${arch}" } });
 
             await new InstallMCJar(forge, location).Run(false, null, CancellationToken.None);
             await new InstallLibraries(forge, minecraft, location).Run(false, null, CancellationToken.None);

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -83,6 +84,7 @@ namespace RenroLor.Views.Profiles
             // A null result counts as no errors. When any error is found, nothing is written.
             if (errors != null && errors.Any())
             {
+                MessageBox.Show(Owner, Translate.GetTranslation("messagebox.velroraconfig.outofrange", string.Join(Environment.NewLine, errors)), Translate.GetTranslation("messagebox.velroraconfig.cantsave"), MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
 
