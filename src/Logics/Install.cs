@@ -120,7 +120,7 @@ namespace RenroLor.Logics
                             if (mcInstalled && File.Exists(mcAssets + hash.Substring(0, 2) + "\\" + hash))
                             {
                                 FileChecker.CreateDirectories(fileLoc);
-                                File.Copy(mcAssets + hash.Substring(0, 2) + "\\" + hash, fileLoc);
+                                File.Copy(mcAssets + hash.Substring(0, 2) + "\\" + hash, fileLoc, true);
                             }
                             else
                             {
@@ -261,7 +261,7 @@ namespace RenroLor.Logics
                             if (mcInstalled && File.Exists(mcLibs+path))
                             {
                                 FileChecker.CreateDirectories(cache);
-                                File.Copy(mcLibs + path, cache);
+                                File.Copy(mcLibs + path, cache, true);
                             }
                             else
                             {

@@ -126,9 +126,10 @@ namespace RenroLor.ViewModels
           //Profiles json is corrupted or formatted wrong. 
           //We backup the data in file and use empty profile
 
+          // A failed backup is not caught: it stops the load before the Save below can overwrite
+          // the only copy.
+          File.Copy(MCPaths.getBaseDirectory() + "\\" + DataFileName, MCPaths.getBaseDirectory() + "\\" + DataFileName + ".bak", true);
           try {
-            File.Copy(MCPaths.getBaseDirectory() + "\\" + DataFileName, MCPaths.getBaseDirectory() + "\\" + DataFileName + ".bak", true);
-
             var appInsights = new TelemetryClient();
             appInsights.TrackException(ex, new Dictionary<string, string> { { "JsonString", json } });
 
@@ -137,7 +138,7 @@ namespace RenroLor.ViewModels
           }
 
           // Profiles and data are still empty here, so this overwrites the corrupted file with an
-          // empty list. The copy to .bak above must run first or the original content is lost.
+          // empty list, once the copy to .bak above has been made.
           Save();
 
           MessageBox.Show(Translate.GetTranslation("messagebox.corruptedprofiles"), Translate.GetTranslation("messagebox.corruptedconfig"));

@@ -386,14 +386,14 @@ namespace RenroLor.ViewModels {
 
         public void MoveIntoView() {
             //Moving window into view if out of bounds
-            if (WindowTop + (WindowHeight / 2) > SystemParameters.VirtualScreenHeight)
-                WindowTop = SystemParameters.VirtualScreenHeight - WindowHeight;
-            if (WindowLeft + (WindowWidth / 2) > SystemParameters.VirtualScreenWidth)
-                WindowLeft = SystemParameters.VirtualScreenWidth - WindowWidth;
-            if (WindowTop < 0)
-                WindowTop = 0;
-            if (WindowLeft < 0)
-                WindowLeft = 0;
+            if (WindowTop + (WindowHeight / 2) > SystemParameters.VirtualScreenTop + SystemParameters.VirtualScreenHeight)
+                WindowTop = SystemParameters.VirtualScreenTop + SystemParameters.VirtualScreenHeight - WindowHeight;
+            if (WindowLeft + (WindowWidth / 2) > SystemParameters.VirtualScreenLeft + SystemParameters.VirtualScreenWidth)
+                WindowLeft = SystemParameters.VirtualScreenLeft + SystemParameters.VirtualScreenWidth - WindowWidth;
+            if (WindowTop < SystemParameters.VirtualScreenTop)
+                WindowTop = SystemParameters.VirtualScreenTop;
+            if (WindowLeft < SystemParameters.VirtualScreenLeft)
+                WindowLeft = SystemParameters.VirtualScreenLeft;
         }
 
         private int GetDefaultMinMemory() {
@@ -427,9 +427,11 @@ namespace RenroLor.ViewModels {
             });
             
             p.WaitForExit();
+            int exitCode = p.ExitCode;
+            p.Dispose();
 
             // A runtime that rejects -d64 exits with a non-zero code and is treated as 32-bit.
-            return p.ExitCode == 0 ? false : true;
+            return exitCode == 0 ? false : true;
         }
 
         private bool CheckJavaAt(string javaPath) {
@@ -479,10 +481,12 @@ namespace RenroLor.ViewModels {
             if (maxIndex < 0)
                 return -1;
 
-            int messageIndex = javaArgs.IndexOf("M", maxIndex);
+            int messageIndex = javaArgs.IndexOfAny(new[] { 'M', 'm', 'G', 'g' }, maxIndex + 5);
             // The offset 5 is the length of " -Xmx" or " -Xms", and the number runs up to the
-            // first "M" after the flag. For example, in "... -Xmx2048M -Xms256M" it reads 2048.
-            return int.Parse(javaArgs.Substring(maxIndex + 5, messageIndex - maxIndex - 5));
+            // first unit after the flag, M or G in either case. For example, in
+            // "... -Xmx2048M -Xms256M" it reads 2048, and "-Xmx2g" reads 2048 too.
+            int number = int.Parse(javaArgs.Substring(maxIndex + 5, messageIndex - maxIndex - 5));
+            return char.ToUpper(javaArgs[messageIndex]) == 'G' ? number * 1024 : number;
         }
 
         private void SetMemoryNumber(string type, int value) {
@@ -490,11 +494,16 @@ namespace RenroLor.ViewModels {
             // rebuilt default string, and assigning it back saves and raises MinMemory and
             // MaxMemory changes.
             int maxIndex = JavaArgs.IndexOf(" -" + type);
-            int messageIndex = JavaArgs.IndexOf("M", maxIndex);
-            // The old token runs from the dash through the "M", e.g. "-Xmx1024M", and every
+            string newCmd = "-" + type + value + "M";
+            // Custom arguments without the flag get it added at the end.
+            if (maxIndex < 0) {
+                JavaArgs = JavaArgs + " " + newCmd;
+                return;
+            }
+            int messageIndex = JavaArgs.IndexOfAny(new[] { 'M', 'm', 'G', 'g' }, maxIndex + 5);
+            // The old token runs from the dash through the unit, e.g. "-Xmx1024M", and every
             // occurrence of it is replaced with the new value.
             string oldCmd = JavaArgs.Substring(maxIndex + 1, messageIndex - maxIndex);
-            string newCmd = "-" + type + value + "M";
             JavaArgs = JavaArgs.Replace(oldCmd, newCmd);
         }
     }

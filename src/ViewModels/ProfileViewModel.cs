@@ -62,6 +62,7 @@ namespace RenroLor.ViewModels
         // Output and error logs
         private string errorLog;
         private string javaLogs;
+        private readonly object javaLogsLock = new object();
 
         #endregion
 
@@ -776,7 +777,9 @@ namespace RenroLor.ViewModels
 
             // Blocks the calling thread until the test JVM exits.
             process.WaitForExit();
-            if (process.ExitCode != 0)
+            int exitCode = process.ExitCode;
+            process.Dispose();
+            if (exitCode != 0)
             {
                 MessageBox.Show(Translate.GetTranslation("messagebox.insufficientmemory"), Translate.GetTranslation("messagebox.cantstart"), MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
@@ -943,22 +946,28 @@ namespace RenroLor.ViewModels
                 {
                     // DTDs are prohibited, so a style file containing one throws and falls back to
                     // the default colours.
-                    var resources = (ResourceDictionary)XamlReader.Load(new XmlTextReader(filePath.LocalPath) { DtdProcessing = DtdProcessing.Prohibit });
-                    App.Current.Resources.MergedDictionaries.Add(resources);
+                    using (var reader = new XmlTextReader(filePath.LocalPath) { DtdProcessing = DtdProcessing.Prohibit })
+                    {
+                        var resources = (ResourceDictionary)XamlReader.Load(reader);
+                        App.Current.Resources.MergedDictionaries.Add(resources);
+                    }
                 }
                 catch
                 {
                     MessageBox.Show(Translate.GetTranslation("messagebox.pixpack.corruptedstyle"), "Pixpack");
-                    App.Current.Resources.MergedDictionaries.Add((ResourceDictionary)XamlReader.Load(new XmlTextReader(AppDomain.CurrentDomain.BaseDirectory + "basecolours.xaml")));
+                    using (var reader = new XmlTextReader(AppDomain.CurrentDomain.BaseDirectory + "basecolours.xaml"))
+                        App.Current.Resources.MergedDictionaries.Add((ResourceDictionary)XamlReader.Load(reader));
                 }
             }
             else
             {
-                App.Current.Resources.MergedDictionaries.Add((ResourceDictionary)XamlReader.Load(new XmlTextReader(AppDomain.CurrentDomain.BaseDirectory + "basecolours.xaml")));
+                using (var reader = new XmlTextReader(AppDomain.CurrentDomain.BaseDirectory + "basecolours.xaml"))
+                    App.Current.Resources.MergedDictionaries.Add((ResourceDictionary)XamlReader.Load(reader));
             }
             // Added last. Later merged dictionaries win lookups, so its keys override the same
             // keys from the colour dictionary.
-            App.Current.Resources.MergedDictionaries.Add((ResourceDictionary)XamlReader.Load(new XmlTextReader(AppDomain.CurrentDomain.BaseDirectory + "style.xaml")));
+            using (var reader = new XmlTextReader(AppDomain.CurrentDomain.BaseDirectory + "style.xaml"))
+                App.Current.Resources.MergedDictionaries.Add((ResourceDictionary)XamlReader.Load(reader));
             // Grab banner and load it into main window
             string banner = HasBanner() ? Path.Combine(data.Location, "banner.png") : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "banner.png");
             MainWindow.Instance.LoadBanner(ImageHelper.GetBannerImage(banner));
@@ -1071,12 +1080,13 @@ namespace RenroLor.ViewModels
         }
 
         /// <summary>
-        /// Both streams feed this handler. e.Data is null when a stream closes, which adds an empty
-        /// line.
+        /// Both streams feed this handler, each from its own thread, so the append is locked. e.Data
+        /// is null when a stream closes, which adds an empty line.
         /// </summary>
         private void dataReceived(object sender, DataReceivedEventArgs e)
         {
-            javaLogs += e.Data + "\n";
+            lock (javaLogsLock)
+                javaLogs += e.Data + "\n";
 
             if (od != null)
                 od.addLine(e.Data);

@@ -92,14 +92,19 @@ namespace RenroLor.ViewModels
                     MessageBox.Show("setup.json cannot be empty!", "Invalid Pixpack", MessageBoxButton.OK, MessageBoxImage.Error);
                     return false;
                 }
-                var setup = JsonConvert.DeserializeObject<ServerSetupData>(jsonString);
+                ServerSetupData setup = null;
+                try
+                {
+                    setup = JsonConvert.DeserializeObject<ServerSetupData>(jsonString);
+                }
+                catch (JsonException)
+                {
+                }
                 if (setup == null)
                 {
                     MessageBox.Show("setup.json is invalid!", "Invalid Pixpack", MessageBoxButton.OK, MessageBoxImage.Error);
                     return false;
                 }
-                // Set before Data so ExtractExtras can reopen the same archive later.
-                FileLocation = filePath;
                 if (setup.Requirements.Mods != null)
                 {
                     foreach (var mod in setup.Requirements.Mods)
@@ -152,7 +157,8 @@ namespace RenroLor.ViewModels
                     }
                 }
                 // Assigned only after every check passes, so a failed import leaves the previous
-                // Data unchanged.
+                // Data unchanged, and FileLocation with it, the archive ExtractExtras reopens.
+                FileLocation = filePath;
                 Data = setup;
             }
 
@@ -228,16 +234,18 @@ namespace RenroLor.ViewModels
             if (File.Exists(optionsPath))
             {
                 var currFile = File.ReadAllLines(optionsPath);
+                bool found = false;
                 for (var i = 0; i < currFile.Length; i++)
                 {
                     // Every line starting with resourcePacks is replaced. An existing file with no
-                    // such line is written back without the list.
+                    // such line gets the list added at its end.
                     if (currFile[i].StartsWith("resourcePacks"))
                     {
                         currFile[i] = rpString;
+                        found = true;
                     }
                 }
-                File.WriteAllLines(optionsPath, currFile);
+                File.WriteAllLines(optionsPath, found ? currFile : currFile.Concat(new[] { rpString }));
             }
             else
             {
@@ -314,14 +322,14 @@ namespace RenroLor.ViewModels
         }
 
         /// <summary>
-        /// Copies entries whose directory starts with the given name. Directory entries have an
-        /// empty Name and are skipped. With "config", the entry config/mod/a.cfg loses its first 7
-        /// characters and becomes mod\a.cfg under extractPath.
+        /// Copies entries whose directory is the given folder or lies inside it, so "configs" is not
+        /// "config". Directory entries have an empty Name and are skipped. With "config", the entry
+        /// config/mod/a.cfg loses its first 7 characters and becomes mod\a.cfg under extractPath.
         /// </summary>
         private void extractDirectory(ZipArchive archive, string directory, string extractPath)
         {
             FileChecker.CreateDirectories(extractPath);
-            foreach (var file in archive.Entries.Where(currEntry => Path.GetDirectoryName(currEntry.FullName).StartsWith(directory)).Where(currEntry => !String.IsNullOrEmpty(currEntry.Name)))
+            foreach (var file in archive.Entries.Where(currEntry => (Path.GetDirectoryName(currEntry.FullName) + Path.DirectorySeparatorChar).StartsWith(directory + Path.DirectorySeparatorChar)).Where(currEntry => !String.IsNullOrEmpty(currEntry.Name)))
             {
                 var entryFilePath = Path.Combine(extractPath, file.FullName.Remove(0, directory.Length + 1).Replace("/", "\\"));
                 // An entry that resolves outside extractPath is skipped.

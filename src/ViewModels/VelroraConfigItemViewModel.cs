@@ -4,6 +4,7 @@ using RenroLor.Models;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 
 namespace RenroLor.ViewModels
@@ -168,9 +169,8 @@ namespace RenroLor.ViewModels
                     ValueBoolean = Boolean.Parse(item.ValueStrings[0]);
                     break;
                 case ForgeConfigItemType.Double:
-                    // Double.Parse uses the current culture, so the decimal separator follows the
-                    // machine's settings.
-                    ValueNumber = Double.Parse(item.ValueStrings[0]);
+                    // The config file always uses a dot, whatever the machine's culture.
+                    ValueNumber = Double.Parse(item.ValueStrings[0], CultureInfo.InvariantCulture);
                     break;
                 case ForgeConfigItemType.Integer:
                     // Integers are also stored in ValueNumber as a double, so the same number

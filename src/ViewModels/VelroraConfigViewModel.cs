@@ -2,6 +2,7 @@ using RenroLor.Models;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 namespace RenroLor.ViewModels
 {
@@ -88,7 +89,7 @@ namespace RenroLor.ViewModels
                             break;
                         case ForgeConfigItemType.Double:
                             ValidateNumber(item);
-                            finalizedItem.ValueStrings = new List<string>() { item.ValueNumber.ToString() };
+                            finalizedItem.ValueStrings = new List<string>() { item.ValueNumber.ToString(CultureInfo.InvariantCulture) };
                             break;
                         case ForgeConfigItemType.Integer:
                             if (item.AllowedValues != null)

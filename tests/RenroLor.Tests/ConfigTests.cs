@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using RenroLor.Logics.Configs;
@@ -7,7 +8,7 @@ using Xunit;
 
 namespace RenroLor.Tests
 {
-    public class ConfigTests
+    public class ConfigTests : IDisposable
     {
         private const string Config = @"# Configuration file
 
@@ -39,9 +40,18 @@ spawning {
 
         private readonly string path = Path.Combine(Path.GetTempPath(), "velrora-" + Guid.NewGuid() + ".cfg");
 
+        private readonly CultureInfo culture = CultureInfo.CurrentCulture;
+
         public ConfigTests()
         {
             File.WriteAllText(path, Config);
+            // The config file's numbers use a dot on a machine whose decimal separator is a comma.
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        }
+
+        public void Dispose()
+        {
+            CultureInfo.CurrentCulture = culture;
         }
 
         private VelroraConfigViewModel Open(ConfigManager manager)
@@ -66,6 +76,7 @@ spawning {
             general.Items[1].ValueBoolean = false;
             general.Items[2].ValueNumber = 50;
             general.Items[3].SelectedValue = general.Items[3].AllowedValues[2];
+            Assert.Equal(1.5, spawning.Items[0].ValueNumber);
             spawning.Items[0].ValueNumber = 2.5;
             var list = spawning.Items[1];
             list.ValueListString[1].Remove();

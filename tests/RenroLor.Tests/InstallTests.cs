@@ -60,7 +60,8 @@ namespace RenroLor.Tests
             StandIn.Put("assets/ab/ab12cd", "sound");
             var forge = Forge();
             var minecraft = Minecraft(new Library() { Name = "org.example:plain:1.0" },
-                new Library() { Name = "org.example:natives:1.0", Natives = new Native() { Windows = "natives-windows-${arch}" } });
+                new Library() { Name = "org.example:natives:1.0", Natives = new Native() { Windows = "natives-windows-${arch}" } },
+                new Library() { Name = "org.example:blocked:1.0", Rules = new List<LibraryRule>() { new LibraryRule() { Action = "allow" }, new LibraryRule() { Action = "disallow" } } });
 
             await new InstallMCJar(forge, location).Run(false, null, CancellationToken.None);
             await new InstallLibraries(forge, minecraft, location).Run(false, null, CancellationToken.None);
@@ -72,6 +73,37 @@ namespace RenroLor.Tests
             Assert.False(File.Exists(location + "/bin/natives/META-INF/MANIFEST.MF"));
             Assert.True(File.Exists(location + "/assets/indexes/legacy.json"));
             Assert.Equal("sound", File.ReadAllText(location + "/assets/objects/ab/ab12cd"));
+            Assert.False(JsonConvert.DeserializeObject<Library>("{\"extract\":{\"exclude\":[\"META-INF/\"]}}").Extract.ShouldExtract("META-INF/MANIFEST.MF"));
+        }
+
+        [Fact]
+        public async Task CopiesFromTheGameFolderReplaceBadLocalFiles()
+        {
+            string appData = Path.Combine(StandIn.Folder, "appdata");
+            Directory.CreateDirectory(appData + "/.minecraft/assets/objects/cd");
+            File.WriteAllText(appData + "/.minecraft/assets/objects/cd/cd34ef", "copied");
+            Directory.CreateDirectory(appData + "/.minecraft/libraries/org/example/copied/1.0");
+            File.WriteAllText(appData + "/.minecraft/libraries/org/example/copied/1.0/copied-1.0.jar", "copied");
+            StandIn.Put("indexes/legacy.json", "{\"objects\":{\"sounds/b.ogg\":{\"hash\":\"cd34ef\",\"size\":6}}}");
+            Directory.CreateDirectory(location + "/assets/objects/cd");
+            File.WriteAllText(location + "/assets/objects/cd/cd34ef", "bad");
+            string cache = MCPaths.getLibraryCache() + "/org/example/copied/1.0/copied-1.0.jar";
+            Directory.CreateDirectory(Path.GetDirectoryName(cache));
+            File.WriteAllText(cache, "bad");
+
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", appData);
+            try
+            {
+                await new InstallLibraries(Forge(), Minecraft(new Library() { Name = "org.example:copied:1.0" }), location).Run(false, null, CancellationToken.None);
+                await new InstallAssets(Forge(), location).Run(false, null, CancellationToken.None);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
+            }
+
+            Assert.Equal("copied", File.ReadAllText(cache));
+            Assert.Equal("copied", File.ReadAllText(location + "/assets/objects/cd/cd34ef"));
         }
 
         [Fact]

@@ -123,7 +123,8 @@ namespace RenroLor.Logics.GitHub
                     return new List<ReportLog>();
                 }
 
-                return JsonConvert.DeserializeObject<List<ReportLog>>(File.ReadAllText(logFilePath));
+                // An empty file gives null, which counts as no history too.
+                return JsonConvert.DeserializeObject<List<ReportLog>>(File.ReadAllText(logFilePath)) ?? new List<ReportLog>();
             }
             catch
             {

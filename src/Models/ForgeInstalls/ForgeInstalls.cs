@@ -55,7 +55,7 @@ namespace RenroLor.Models.ForgeInstalls
             }
             else
             {
-                if (int.Parse(baseVersionParts[2]) <= int.Parse(forgeInstallVersionParts[2]))
+                if (int.Parse(baseVersionParts[2]) < int.Parse(forgeInstallVersionParts[2]))
                 {
                     return true;
                 }

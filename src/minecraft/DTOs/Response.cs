@@ -43,7 +43,7 @@ namespace RenroLor.minecraft.DTOs
 
         public override string ToString()
         {
-            return "AuthResponse{" + "accessToken='" + AccessToken + '\'' + ", clientToken='" + ClientToken + '\'' + ", availableProfiles=" + AvailableProfiles.ToString() + ", selectedProfile=" + SelectedProfile + "}";
+            return "AuthResponse{" + "accessToken='" + AccessToken + '\'' + ", clientToken='" + ClientToken + '\'' + ", availableProfiles=" + (AvailableProfiles == null ? "null" : "[" + String.Join(", ", Array.ConvertAll(AvailableProfiles, p => p.Name)) + "]") + ", selectedProfile=" + SelectedProfile + "}";
         }
     }
 

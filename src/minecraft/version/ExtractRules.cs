@@ -9,7 +9,7 @@ namespace RenroLor.minecraft.version
     /// </summary>
     public class ExtractRules
     {
-        private List<string> Exclude { get; set; }
+        public List<string> Exclude { get; set; }
 
         public bool ShouldExtract(String path)
         {

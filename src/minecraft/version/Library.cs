@@ -76,7 +76,7 @@ namespace RenroLor.minecraft.version
         /// <summary>
         /// A null rule list means always install. Otherwise the result starts as not allowed and
         /// rules apply in order, so the last matching rule wins. An allow with no OS, or an allow
-        /// for windows, permits the library, and a disallow for windows blocks it.
+        /// for windows, permits the library, and a disallow with no OS, or for windows, blocks it.
         /// </summary>
         public Boolean ShouldInstall()
         {
@@ -92,7 +92,7 @@ namespace RenroLor.minecraft.version
                     else if (rule.OS.Name == "windows")
                         allow = true;
                 }
-                if (rule.Action == ("disallow") && rule.OS.Name == "windows")
+                if (rule.Action == ("disallow") && (rule.OS == null || rule.OS.Name == "windows"))
                 {
                     allow = false;
                 }

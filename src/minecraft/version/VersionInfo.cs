@@ -32,7 +32,7 @@ namespace RenroLor.minecraft.version
         public string MainClass { get; set; }
 
         /// <summary>
-        /// Downloads the description, caches it at saveLocation and parses it. Only a WebException
+        /// Downloads the description, parses it and caches it at saveLocation. Only a WebException
         /// falls back to the cached copy. If no cached copy exists, that exception propagates, and
         /// parse or file errors always propagate.
         /// </summary>
@@ -50,11 +50,13 @@ namespace RenroLor.minecraft.version
                         {
                             string jsonOutput = sr.ReadToEnd();
                             // The folders are created first so the first save into a new location
-                            // works. The text is written before parsing, so even a reply that
-                            // fails to parse is cached.
-                            FileChecker.CreateDirectories(saveLocation);
-                            File.WriteAllText(saveLocation, jsonOutput);
+                            // works. Only a reply that parses replaces the cached copy.
                             result = JsonConvert.DeserializeObject<VersionInfo>(jsonOutput);
+                            if (result != null)
+                            {
+                                FileChecker.CreateDirectories(saveLocation);
+                                File.WriteAllText(saveLocation, jsonOutput);
+                            }
                         }
                     }
 
