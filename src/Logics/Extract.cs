@@ -42,16 +42,18 @@ namespace RenroLor.Logics
 
         private static void Unpack200(string pack, string jar)
         {
-            var process = Process.Start(new ProcessStartInfo
+            using (var process = Process.Start(new ProcessStartInfo
             {
                 FileName = Path.GetDirectoryName(MainWindow.Instance.JavaPath) + "\\unpack200.exe",
                 Arguments = "\"" + pack + "\" \"" + jar + "\"",
                 CreateNoWindow = true,
                 UseShellExecute = false
-            });
-            process.WaitForExit();
-            if (process.ExitCode != 0 || !File.Exists(jar))
-                throw new InvalidDataException("unpack200 failed on " + pack);
+            }))
+            {
+                process.WaitForExit();
+                if (process.ExitCode != 0 || !File.Exists(jar))
+                    throw new InvalidDataException("unpack200 failed on " + pack);
+            }
         }
     }
 }

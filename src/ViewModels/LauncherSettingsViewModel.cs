@@ -19,6 +19,8 @@ namespace RenroLor.ViewModels {
         #region Constants
         private const int DefaultMinMemory = 256;
         private const int RequiredMaxMemory = 1024;
+        // The heap size units that -Xmx and -Xms are read and replaced up to.
+        private static readonly char[] MemoryUnits = { 'M', 'm', 'G', 'g' };
         private const string DataFileName = "settings.json";
         #endregion
         #region Fields
@@ -481,7 +483,7 @@ namespace RenroLor.ViewModels {
             if (maxIndex < 0)
                 return -1;
 
-            int messageIndex = javaArgs.IndexOfAny(new[] { 'M', 'm', 'G', 'g' }, maxIndex + 5);
+            int messageIndex = javaArgs.IndexOfAny(MemoryUnits, maxIndex + 5);
             // The offset 5 is the length of " -Xmx" or " -Xms", and the number runs up to the
             // first unit after the flag, M or G in either case. For example, in
             // "... -Xmx2048M -Xms256M" it reads 2048, and "-Xmx2g" reads 2048 too.
@@ -500,7 +502,7 @@ namespace RenroLor.ViewModels {
                 JavaArgs = JavaArgs + " " + newCmd;
                 return;
             }
-            int messageIndex = JavaArgs.IndexOfAny(new[] { 'M', 'm', 'G', 'g' }, maxIndex + 5);
+            int messageIndex = JavaArgs.IndexOfAny(MemoryUnits, maxIndex + 5);
             // The old token runs from the dash through the unit, e.g. "-Xmx1024M", and every
             // occurrence of it is replaced with the new value.
             string oldCmd = JavaArgs.Substring(maxIndex + 1, messageIndex - maxIndex);
