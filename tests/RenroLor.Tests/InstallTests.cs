@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using RenroLor.Logics;
 using RenroLor.Logics.Managers;
+using RenroLor.Models.Profiles;
 using RenroLor.minecraft.version;
 using Xunit;
 
@@ -125,11 +126,13 @@ namespace RenroLor.Tests
         }
 
         [Fact]
-        public async Task MissingGameJarFailsTheInstall()
+        public async Task MissingGameJarOrModFailsTheInstall()
         {
             var forge = Forge();
             forge.VersionInfo.ID = "0.0.0";
             await Assert.ThrowsAsync<InstallException>(() => new InstallMCJar(forge, location).Run(false, null, CancellationToken.None));
+            var mod = new ModData() { Filename = "missing.jar", Min_version = "4.0.0", DownloadURL = "http://127.0.0.1:48123/velrora/sidemods/missing.jar" };
+            await Assert.ThrowsAsync<InstallException>(() => mod.Install(null, new ProfileData() { Location = location }, CancellationToken.None));
         }
     }
 }
