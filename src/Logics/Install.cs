@@ -104,13 +104,13 @@ namespace RenroLor.Logics
                 dlName = dlName.Substring(dlName.LastIndexOf("/") + 1);
 
                 //Check file existance.
-                bool ex = true;
+                bool needsDownload = true;
                 if (File.Exists(fileLoc))
-                    ex = !(new FileInfo(fileLoc).Length == size); //still download if the local file size is not same originally intended. (usually happens when corrupted / file transfer is halted)
+                    needsDownload = !(new FileInfo(fileLoc).Length == size); //still download if the local file size is not same originally intended. (usually happens when corrupted / file transfer is halted)
                 //Check if their installation of minecraft exists so we copy instead.
                 bool mcInstalled = Directory.Exists(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\.minecraft");
                 string mcAssets = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\.minecraft\\assets\\objects\\";
-                if (ex)
+                if (needsDownload)
                 {
                     int retryCount = 0;
                     while (retryCount < MaxRetryCount)
@@ -212,9 +212,9 @@ namespace RenroLor.Logics
                 // create artifact
                 Artifact artifact = new Artifact(library.Name);
                 // The limit of 3 keeps any further colons inside the version part. A name with
-                // fewer than two colons makes strs[2] throw IndexOutOfRangeException.
-                string[] strs = (library.Name).Split(new char[] { ':' }, 3);            
-                string libraryName = strs[1] + "-" + strs[2] + ".jar";
+                // fewer than two colons makes nameParts[2] throw IndexOutOfRangeException.
+                string[] nameParts = (library.Name).Split(new char[] { ':' }, 3);            
+                string libraryName = nameParts[1] + "-" + nameParts[2] + ".jar";
                 string natives = null;
                 string extractDirectory = null;
                 if (library.Natives != null)
@@ -349,18 +349,18 @@ namespace RenroLor.Logics
         {
             //Get jar and output.
             string url = MojangConstants.getVersionDownload(version.VersionInfo.ID.Split('-')[0]);
-            string dir = location + "\\bin\\minecraft.jar";
+            string jar = location + "\\bin\\minecraft.jar";
             ct.ThrowIfCancellationRequested();
             bool validCache = false;
             //Validate local MC jar. If it does not match, re-install the jar.
             if (!forceReinstall)
-                validCache = FileChecker.MD5Equals(FileChecker.getETag(url), dir, progress);
+                validCache = FileChecker.MD5Equals(FileChecker.getETag(url), jar, progress);
             if (!validCache)
             {
                 ct.ThrowIfCancellationRequested();
                 try
                 {
-                    DownloadFile dl = new DownloadFile(url, dir, progress);
+                    DownloadFile dl = new DownloadFile(url, jar, progress);
                     await dl.RunAsync(ct);
                 }
                 catch (Exception ex)

@@ -152,13 +152,13 @@ namespace RenroLor.ViewModels
       {
         //read legacy profiles
 
-        using (Stream objLegacyStreamReader = File.Open(MCPaths.getBaseDirectory() + "\\profiles.dat", FileMode.Open))
+        using (Stream legacyStream = File.Open(MCPaths.getBaseDirectory() + "\\profiles.dat", FileMode.Open))
         {
           BinaryFormatter formatter = new BinaryFormatter();
           // The binder decides which current types the type names stored in the stream resolve to.
           formatter.Binder = new BinaryFormatterTypeConverter();
 
-          var legacyObj = (ProfileManager)formatter.Deserialize(objLegacyStreamReader);
+          var legacyObj = (ProfileManager)formatter.Deserialize(legacyStream);
         
           if (legacyObj != null)
           {

@@ -59,9 +59,9 @@ namespace RenroLor.ViewModels {
                 // through to PATH.
                 try {
                     using (RegistryKey registryKey = registry.OpenSubKey("SOFTWARE\\JavaSoft\\Java Runtime Environment\\")) { //64bit PC
-                        string v = registryKey.GetValue("CurrentVersion").ToString();
-                        using (RegistryKey registryKey1 = registryKey.OpenSubKey(v)) {
-                            string javaPath = registryKey1.GetValue("JavaHome").ToString() + "\\bin\\java.exe";
+                        string currentVersion = registryKey.GetValue("CurrentVersion").ToString();
+                        using (RegistryKey versionKey = registryKey.OpenSubKey(currentVersion)) {
+                            string javaPath = versionKey.GetValue("JavaHome").ToString() + "\\bin\\java.exe";
                             if (!string.IsNullOrEmpty(javaPath) && CheckJavaAt(javaPath)) {
                                 return javaPath;
                             }
@@ -69,9 +69,9 @@ namespace RenroLor.ViewModels {
                     }
 
                     using (RegistryKey registryKey = registry.OpenSubKey("SOFTWARE\\Wow6432Node\\JavaSoft\\Java Runtime Environment\\")) { //32bit PC
-                        string v = registryKey.GetValue("CurrentVersion").ToString();
-                        using (RegistryKey registryKey1 = registryKey.OpenSubKey(v)) {
-                            string javaPath = registryKey1.GetValue("JavaHome").ToString() + "\\bin\\java.exe";
+                        string currentVersion = registryKey.GetValue("CurrentVersion").ToString();
+                        using (RegistryKey versionKey = registryKey.OpenSubKey(currentVersion)) {
+                            string javaPath = versionKey.GetValue("JavaHome").ToString() + "\\bin\\java.exe";
                             if (!string.IsNullOrEmpty(javaPath) && CheckJavaAt(javaPath)) {
                                 return javaPath;
                             }
@@ -479,33 +479,33 @@ namespace RenroLor.ViewModels {
 
             // The flag must be preceded by a space, so a flag at the very start of the string is
             // not found. In that case -1 is returned and callers fall back to their defaults.
-            int maxIndex = javaArgs.IndexOf(" -" + type);
-            if (maxIndex < 0)
+            int flagIndex = javaArgs.IndexOf(" -" + type);
+            if (flagIndex < 0)
                 return -1;
 
-            int messageIndex = javaArgs.IndexOfAny(MemoryUnits, maxIndex + 5);
+            int unitIndex = javaArgs.IndexOfAny(MemoryUnits, flagIndex + 5);
             // The offset 5 is the length of " -Xmx" or " -Xms", and the number runs up to the
             // first unit after the flag, M or G in either case. For example, in
             // "... -Xmx2048M -Xms256M" it reads 2048, and "-Xmx2g" reads 2048 too.
-            int number = int.Parse(javaArgs.Substring(maxIndex + 5, messageIndex - maxIndex - 5));
-            return char.ToUpper(javaArgs[messageIndex]) == 'G' ? number * 1024 : number;
+            int number = int.Parse(javaArgs.Substring(flagIndex + 5, unitIndex - flagIndex - 5));
+            return char.ToUpper(javaArgs[unitIndex]) == 'G' ? number * 1024 : number;
         }
 
         private void SetMemoryNumber(string type, int value) {
             // This reads the JavaArgs property, not the field. Outside advanced mode that is the
             // rebuilt default string, and assigning it back saves and raises MinMemory and
             // MaxMemory changes.
-            int maxIndex = JavaArgs.IndexOf(" -" + type);
+            int flagIndex = JavaArgs.IndexOf(" -" + type);
             string newCmd = "-" + type + value + "M";
             // Custom arguments without the flag get it added at the end.
-            if (maxIndex < 0) {
+            if (flagIndex < 0) {
                 JavaArgs = JavaArgs + " " + newCmd;
                 return;
             }
-            int messageIndex = JavaArgs.IndexOfAny(MemoryUnits, maxIndex + 5);
+            int unitIndex = JavaArgs.IndexOfAny(MemoryUnits, flagIndex + 5);
             // The old token runs from the dash through the unit, e.g. "-Xmx1024M", and every
             // occurrence of it is replaced with the new value.
-            string oldCmd = JavaArgs.Substring(maxIndex + 1, messageIndex - maxIndex);
+            string oldCmd = JavaArgs.Substring(flagIndex + 1, unitIndex - flagIndex);
             JavaArgs = JavaArgs.Replace(oldCmd, newCmd);
         }
     }

@@ -54,7 +54,7 @@ namespace RenroLor.ViewModels
 
         // The profile data object
         private ProfileData data;
-        private OutputWindow od;
+        private OutputWindow outputWindow;
 
         // Flag if installation was completed successully or not
         private bool needReinstalling;
@@ -873,10 +873,10 @@ namespace RenroLor.ViewModels
                 startInfo.WindowStyle = ProcessWindowStyle.Normal;
 
                 // Create Output window
-                od = new OutputWindow(this);
-                od.Owner = MainWindow.Instance;
-                od.Show();
-                od.addLine("javaw.exe " + startInfo.Arguments);
+                outputWindow = new OutputWindow(this);
+                outputWindow.Owner = MainWindow.Instance;
+                outputWindow.Show();
+                outputWindow.addLine("javaw.exe " + startInfo.Arguments);
                 // Reset on every launch, because proc_Exited searches this launch's output for the
                 // crash marker.
                 javaLogs = "";
@@ -1036,9 +1036,9 @@ namespace RenroLor.ViewModels
             {
                 // The output window closes automatically only after a clean exit and when
                 // KeepOutputDialog is off.
-                if (!KeepOutputDialog && od != null)
+                if (!KeepOutputDialog && outputWindow != null)
                     if (exitCode == 0)
-                        od.Close();
+                        outputWindow.Close();
             });
 
             // If crash, launch the crash window
@@ -1088,8 +1088,8 @@ namespace RenroLor.ViewModels
             lock (javaLogsLock)
                 javaLogs += e.Data + "\n";
 
-            if (od != null)
-                od.addLine(e.Data);
+            if (outputWindow != null)
+                outputWindow.addLine(e.Data);
         }
 
         #endregion

@@ -38,10 +38,10 @@ namespace RenroLor.ViewModels
             Categories = new ObservableCollection<VelroraConfigCategoryViewModel>();
             foreach (var group in metaCategories)
             {
-                var finalizedCategory = config.Categories.FirstOrDefault(c => c.Name == group.Key);
-                if (finalizedCategory != null)
+                var configCategory = config.Categories.FirstOrDefault(c => c.Name == group.Key);
+                if (configCategory != null)
                 {
-                    Categories.Add(new VelroraConfigCategoryViewModel(finalizedCategory, group));
+                    Categories.Add(new VelroraConfigCategoryViewModel(configCategory, group));
                 }
             }
         }
@@ -66,44 +66,44 @@ namespace RenroLor.ViewModels
         {
             foreach (var category in Categories)
             {
-                var finalizedCategory = config.Categories.Single(o => o.Name == category.Id);
+                var configCategory = config.Categories.Single(o => o.Name == category.Id);
                 foreach (var item in category.Items)
                 {
-                    var finalizedItem = finalizedCategory.Items.Single(o => o.Name == item.ForgeName);
+                    var configItem = configCategory.Items.Single(o => o.Name == item.ForgeName);
                     // List items take the edited list whatever their Type is.
-                    if (finalizedItem.IsList)
+                    if (configItem.IsList)
                     {
-                        finalizedItem.ValueStrings = item.ValueListString.Select(i => i.Value).ToList();
+                        configItem.ValueStrings = item.ValueListString.Select(i => i.Value).ToList();
                         continue;
                     }
                     // Types not listed below leave the stored value unchanged.
                     switch(item.Type)
                     {
                         case ForgeConfigItemType.String:
-                            finalizedItem.ValueStrings = new List<string>() { item.ValueString };
+                            configItem.ValueStrings = new List<string>() { item.ValueString };
                             break;
                         case ForgeConfigItemType.Boolean:
                             // Written as lowercase literals, because bool.ToString() would give
                             // "True" or "False".
-                            finalizedItem.ValueStrings = new List<string>() { item.ValueBoolean ? "true" : "false" };
+                            configItem.ValueStrings = new List<string>() { item.ValueBoolean ? "true" : "false" };
                             break;
                         case ForgeConfigItemType.Double:
                             ValidateNumber(item);
-                            finalizedItem.ValueStrings = new List<string>() { item.ValueNumber.ToString(CultureInfo.InvariantCulture) };
+                            configItem.ValueStrings = new List<string>() { item.ValueNumber.ToString(CultureInfo.InvariantCulture) };
                             break;
                         case ForgeConfigItemType.Integer:
                             if (item.AllowedValues != null)
                             {
                                 // With allowed values, the selected entry's Value is written and
                                 // no range check runs.
-                                finalizedItem.ValueStrings = new List<string>() { item.SelectedValue.Value.ToString() };
+                                configItem.ValueStrings = new List<string>() { item.SelectedValue.Value.ToString() };
                             }
                             else
                             {
                                 ValidateNumber(item);
                                 // The cast truncates toward zero, so 3.9 becomes "3" and -3.9
                                 // becomes "-3". The range check runs on the value before the cast.
-                                finalizedItem.ValueStrings = new List<string>() { ((int)item.ValueNumber).ToString() };
+                                configItem.ValueStrings = new List<string>() { ((int)item.ValueNumber).ToString() };
                             }
                             break;
                     }

@@ -24,9 +24,9 @@ namespace RenroLor.Views {
 
         // Copy the location from the old window onto this one, so it opens where the old one was
         public void SubWindowLocationChanged(object sender, System.EventArgs e) {
-            Window father = (Window)sender;
-            this.Top = father.Top;
-            this.Left = father.Left;
+            Window subWindow = (Window)sender;
+            this.Top = subWindow.Top;
+            this.Left = subWindow.Left;
         }
     }
 }

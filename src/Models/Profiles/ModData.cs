@@ -182,8 +182,8 @@ namespace RenroLor.Models.Profiles
                 }
                 try
                 {
-                    DownloadFile downloadJre = new DownloadFile(this.DownloadURL, MCPaths.getLibraryCache() + "\\mods\\" + Filename, progress);
-                    await downloadJre.RunAsync(cancellationToken);
+                    DownloadFile download = new DownloadFile(this.DownloadURL, MCPaths.getLibraryCache() + "\\mods\\" + Filename, progress);
+                    await download.RunAsync(cancellationToken);
                 }
                 catch (Exception e)
                 {

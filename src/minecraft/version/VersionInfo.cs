@@ -92,16 +92,16 @@ namespace RenroLor.minecraft.version
         {
             VersionInfo result = new VersionInfo();
             result.Libraries = new List<Library>();
-            foreach (Library version in this.Libraries)
+            foreach (Library library in this.Libraries)
             {
-                result.Libraries.Add(version);
+                result.Libraries.Add(library);
             }
-            foreach (Library version in versionInfo.Libraries)
+            foreach (Library library in versionInfo.Libraries)
             {
                 bool exists =false;
-                foreach(Library resultVersion in result.Libraries)
+                foreach(Library resultLibrary in result.Libraries)
                 {
-                    if (resultVersion.Name == version.Name)
+                    if (resultLibrary.Name == library.Name)
                     {
                         exists = true;
                         break;
@@ -109,7 +109,7 @@ namespace RenroLor.minecraft.version
                 }
                 if (!exists)
                 {
-                    result.Libraries.Add(version);
+                    result.Libraries.Add(library);
                 }
             }
             return result;
