@@ -106,7 +106,7 @@ namespace RenroLor.Logics
                 //Check file existance.
                 bool needsDownload = true;
                 if (File.Exists(fileLoc))
-                    needsDownload = !(new FileInfo(fileLoc).Length == size); //still download if the local file size is not same originally intended. (usually happens when corrupted / file transfer is halted)
+                    needsDownload = new FileInfo(fileLoc).Length != size; //still download if the local file size is not same originally intended. (usually happens when corrupted / file transfer is halted)
                 //Check if their installation of minecraft exists so we copy instead.
                 bool mcInstalled = Directory.Exists(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\.minecraft");
                 string mcAssets = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\.minecraft\\assets\\objects\\";
@@ -145,7 +145,7 @@ namespace RenroLor.Logics
                 }
                 
                 if (progress != null)
-                    progress.Report(new InstallProgress(Translate.GetTranslation("install.assets"), (int)((float)count++ / (float)total * 100f), true));
+                    progress.Report(new InstallProgress(Translate.GetTranslation("install.assets"), (int)((float)count++ / total * 100f), true));
             } //assets for each
 
         } //run
@@ -213,7 +213,7 @@ namespace RenroLor.Logics
                 Artifact artifact = new Artifact(library.Name);
                 // The limit of 3 keeps any further colons inside the version part. A name with
                 // fewer than two colons makes nameParts[2] throw IndexOutOfRangeException.
-                string[] nameParts = (library.Name).Split(new char[] { ':' }, 3);            
+                string[] nameParts = library.Name.Split(new char[] { ':' }, 3);            
                 string libraryName = nameParts[1] + "-" + nameParts[2] + ".jar";
                 string natives = null;
                 string extractDirectory = null;
@@ -325,7 +325,7 @@ namespace RenroLor.Logics
                 }
 
                 if (progress != null)
-                    progress.Report(new InstallProgress(Translate.GetTranslation("install.libraries"), (int)((float)count++ / (float)combined.Libraries.Count * 100f), true));
+                    progress.Report(new InstallProgress(Translate.GetTranslation("install.libraries"), (int)((float)count++ / combined.Libraries.Count * 100f), true));
 
                 extractDirectory = null;
             }

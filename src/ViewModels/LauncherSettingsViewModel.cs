@@ -86,9 +86,8 @@ namespace RenroLor.ViewModels {
                     try {
                         string javaPath = Path.Combine(winPath, "java.exe");
                         if (File.Exists(javaPath)) {
-                            string s = javaPath;
-                            if (!string.IsNullOrEmpty(s) && CheckJavaAt(s)) {
-                                return s;
+                            if (!string.IsNullOrEmpty(javaPath) && CheckJavaAt(javaPath)) {
+                                return javaPath;
                             }
                         }
                     } catch { }
@@ -117,7 +116,7 @@ namespace RenroLor.ViewModels {
 
         public bool ShowWarning {
             get {
-                return (Environment.Is64BitOperatingSystem && Is32BitJava());
+                return Environment.Is64BitOperatingSystem && Is32BitJava();
             }
         }
 
@@ -433,7 +432,7 @@ namespace RenroLor.ViewModels {
             p.Dispose();
 
             // A runtime that rejects -d64 exits with a non-zero code and is treated as 32-bit.
-            return exitCode == 0 ? false : true;
+            return exitCode != 0;
         }
 
         private bool CheckJavaAt(string javaPath) {

@@ -567,7 +567,7 @@ namespace RenroLor.ViewModels
 
             if (install == null || data == null || !Directory.Exists(data.Location)) return;
 
-            string newLocation = (data.Location + "\\mods\\" + Path.GetFileName(install.Location));
+            string newLocation = data.Location + "\\mods\\" + Path.GetFileName(install.Location);
 
             if (File.Exists(newLocation))
                 File.Delete(newLocation);

@@ -204,7 +204,7 @@ namespace RenroLor.ViewModels
                             serverTag["ip"] = new NbtString("ip", server.IP);
                         }
                     }
-                    if (foundServer == false)
+                    if (!foundServer)
                     {
                         NbtCompound c = new NbtCompound();
                         c.Add(new NbtString("name", server.Name));

@@ -54,7 +54,7 @@ namespace RenroLor.Logics.GitHub
             var logs = LoadLogs(reportRootPath);
 
             // Blocking duplicate issues
-            if (!string.IsNullOrWhiteSpace(compactDescription) == true && logs.Any(log => log.Repository == repository && log.CompactDescription == compactDescription && log.IsSuccessful))
+            if (!string.IsNullOrWhiteSpace(compactDescription) && logs.Any(log => log.Repository == repository && log.CompactDescription == compactDescription && log.IsSuccessful))
             {
                 // Asking user to submit anyway because already existing successful logs may be invalid
                 var warningMessage = RenroLor.lang.Translate.GetTranslation("messagebox.errorreport.duplicatedissue");
@@ -67,7 +67,7 @@ namespace RenroLor.Logics.GitHub
             }
 
             // Limits error report count
-            if (logs.Count(log => log.DateTime.Date == DateTime.Today && log.IsSuccessful == false) >= MaxFailedPerDay)
+            if (logs.Count(log => log.DateTime.Date == DateTime.Today && !log.IsSuccessful) >= MaxFailedPerDay)
             {
                 // Blocked results are never logged. Only entries dated today by local date count,
                 // so the caps reset at local midnight.
@@ -129,7 +129,7 @@ namespace RenroLor.Logics.GitHub
             catch
             {
                 // Errors are swallowed here, so the history is treated as empty.
-                if (Debugger.IsAttached == true)
+                if (Debugger.IsAttached)
                     Debugger.Break();
 
                 return new List<ReportLog>();
@@ -161,7 +161,7 @@ namespace RenroLor.Logics.GitHub
             }
             catch
             {
-                if (Debugger.IsAttached == true)
+                if (Debugger.IsAttached)
                     Debugger.Break();
             }
         }

@@ -92,7 +92,7 @@ namespace RenroLor.minecraft.version
                     else if (rule.OS.Name == "windows")
                         allow = true;
                 }
-                if (rule.Action == ("disallow") && (rule.OS == null || rule.OS.Name == "windows"))
+                if (rule.Action == "disallow" && (rule.OS == null || rule.OS.Name == "windows"))
                 {
                     allow = false;
                 }
